@@ -76,10 +76,10 @@ namespace FAT.Application
                 _eulaCurrentVersion = typeof(EULAVersionAttribute).Assembly.GetEULAVersionAttribute();
                 using (var securityKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\PELREVO\FAT"))
                 {
-                    // null in _eulaVersion means "not read yet". A missing key stores an empty
-                    // string so TimerTick can go on.
+                    // null in _eulaVersion means "not read yet". A missing key or value stores an
+                    // empty string so TimerTick can go on.
                     if (securityKey != null)
-                        _eulaVersion = securityKey.GetValue("EULAVersion") as string;
+                        _eulaVersion = securityKey.GetValue("EULAVersion") as string ?? string.Empty;
                     else
                         _eulaVersion = string.Empty;
                 }

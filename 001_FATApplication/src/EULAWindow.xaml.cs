@@ -9,7 +9,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using Microsoft.Win32;
 using Telerik.Windows.Documents.Fixed;
+using FAT.Application.Attributes;
 using FAT.Application.Helpers;
 
 namespace FAT.Application
@@ -63,6 +65,26 @@ namespace FAT.Application
         private void YesClick(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
+            Accept(Owner as MainWindow);
+        }
+
+        /// <summary>
+        /// Stores the accepted version where App reads it, so the prompt returns only for a new
+        /// licence version, then loads the main window as an unchanged version would. A refused
+        /// registry write (no administrator rights) still reaches the unhandled-exception log,
+        /// but only after the main window has loaded.
+        /// </summary>
+        private static void Accept(MainWindow mainWindow)
+        {
+            try
+            {
+                using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\PELREVO\FAT"))
+                    key.SetValue("EULAVersion", typeof(EULAVersionAttribute).Assembly.GetEULAVersionAttribute());
+            }
+            finally
+            {
+                mainWindow?.CallOnLoaded();
+            }
         }
 
 
@@ -75,10 +97,13 @@ namespace FAT.Application
         private void Hyperlink_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Queued rather than called directly, so Close below runs first: this prompt closes
-            // without a DialogResult, and the full window appears after the handler returns.
+            // without a DialogResult, and the full window appears after the handler returns. Its
+            // Yes accepts as this prompt's Yes does.
+            var owner = Owner as MainWindow;
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                _full.ShowDialog();
+                if (_full.ShowDialog() == true)
+                    Accept(owner);
             }));
             Close();               
             

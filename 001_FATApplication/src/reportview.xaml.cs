@@ -19,6 +19,8 @@ namespace FAT.Application
     /// </summary>
     public partial class ReportView : BaseView
     {
+        private ReportViewModel _viewModel;
+
         public ReportView()
         {
             InitializeComponent();

@@ -103,7 +103,7 @@ namespace FAT.Application
             RadContextMenu.SetContextMenu(treeList, menu);
 
             // Points the shared search control at this tree list.
-            AppMessages.FilterMessages.Send(new Action<SearchUserControl>(a => a.Target = treeList));
+            Messages.AppMessages.FilterMessages.Send(new Action<SearchUserControl>(a => a.Target = treeList));
         }
 
         private void treeList_DistinctValuesLoading(object sender, GridViewDistinctValuesLoadingEventArgs e)

@@ -1,9 +1,7 @@
-using APTAT.Core.Common.Remote.WebApi.DTO;
 using APTAT.DeploymentCore.Directory;
 using FAT.Application.Models.ModelBase;
 using System;
 using System.Collections.ObjectModel;
-using ComputerTypeEnum = APTAT.Core.Common.Enums.EComputerType;
 using FAT.Application.Extensions;
 
 namespace FAT.Application.Models

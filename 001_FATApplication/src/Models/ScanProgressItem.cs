@@ -1,5 +1,4 @@
 using System;
-using APTAT.Core.Common;
 
 namespace FAT.Application.Models
 {

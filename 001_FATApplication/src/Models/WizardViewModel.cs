@@ -123,7 +123,7 @@ namespace FAT.Application.Models
             get { return "Next"; }
         }
 
-        public void SetSteps(string[] steps)
+        public void SetSteps(params string[] steps)
         {
             _steps = steps;
         }

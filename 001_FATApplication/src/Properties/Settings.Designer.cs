@@ -48,5 +48,38 @@ namespace FAT.Application.Properties
                 return ((int)(this["sendUpdateTimerIntervalMs"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8780/")]
+        public string valkyrieBaseAddress
+        {
+            get
+            {
+                return ((string)(this["valkyrieBaseAddress"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8780/cmc_statistics")]
+        public string cmcStatisticsAddress
+        {
+            get
+            {
+                return ((string)(this["cmcStatisticsAddress"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string autoDiscoveryRanges
+        {
+            get
+            {
+                return ((string)(this["autoDiscoveryRanges"]));
+            }
+        }
     }
 }

@@ -41,6 +41,7 @@ namespace FAT.Application.Views
             _viewModel = DataContext as MainViewModel;
             _viewModel.ScanProcessCompleted += OnScanCompleted;
             _viewModel.ErrorOccurred += OnErrorOccurred;
+            _viewModel.ValkyrieAnalyzeCompleted += ViewModelOnValkyrieAnalyzeCompleted;
         }
 
         [MessageReceiver]

@@ -1,5 +1,5 @@
 using APTAT.Core.Descent.Apt;
-using APTAT.Core.Valkyrie;
+using Valkyrie.WebApiProvider.Enums;
 using System;
 using System.Collections.Generic;
 

@@ -7,14 +7,11 @@ using System.Linq;
 using Telerik.Windows.Controls;
 using APTAT.Common;
 using APTAT.Common.CompositionHelper;
-using APTAT.DataAccessService;
-using APTAT.Deployment.Client.Common;
 using APTAT.DeploymentCore;
 using APTAT.DeploymentCore.Directory;
 using APTAT.DeploymentUx.Directory;
 using FAT.Application.MarkupExtensions;
 using FAT.Application.Models.ModelBase;
-using FAT.Application.Security;
 using FAT.Application.Services;
 using FAT.Application.Views;
 

@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using APTAT.Common;
 using APTAT.Common.CompositionHelper;
-using APTAT.DataAccessService;
-using APTAT.Deployment.Client.Common;
 using APTAT.DeploymentCore;
 using FAT.Application.MarkupExtensions;
 using FAT.Application.Models.ModelBase;
-using FAT.Application.Security;
 using FAT.Application.Services;
 
 namespace FAT.Application.Models.Directory

@@ -4,7 +4,7 @@
  */
 using System;
 using APTAT.Core.Descent.Apt;
-using APTAT.Core.Valkyrie;
+using Valkyrie.WebApiProvider.Contracts;
 
 namespace APTAT.Application.Models.Apt
 {
@@ -17,7 +17,7 @@ namespace APTAT.Application.Models.Apt
             FlsVerdict = flsVerdict;
         }
 
-        public FileVerdictContext(string sha1, IValkyrieAnalysisResult valkyrieAnalysisResult, DateTime modifiedDate)
+        public FileVerdictContext(string sha1, IBasicInfoResponse valkyrieAnalysisResult, DateTime modifiedDate)
         {
             Sha1 = sha1;
             ValkyrieModifiedDate = modifiedDate;
@@ -30,7 +30,7 @@ namespace APTAT.Application.Models.Apt
 
         public DateTime? FlsVerdictModifiedDate { get; }
 
-        public IValkyrieAnalysisResult ValkyrieAnalysisResult { get; }
+        public IBasicInfoResponse ValkyrieAnalysisResult { get; }
 
         /// <summary>
         /// The only settable property, so it can change after construction, even on an instance

@@ -1,0 +1,9 @@
+/*
+ * Marks a page of the start-scan wizard (WizardViewModel and its subclasses).
+ */
+namespace FAT.Application.Models
+{
+    public interface IWizardStepViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valkyrie.WebApiProvider.Enums
+{
+    /// <summary>
+    /// Category ids as the service numbers them (category_ids). Nothing here names one.
+    /// </summary>
+    public enum FileCategories
+    {
+    }
+}
