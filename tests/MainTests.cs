@@ -104,6 +104,7 @@ namespace Security.Tests
             // MainView calls again when the stopped scan reports its end.
             main.OnAppClose(onClosed);
             WaitFor(() => calls > 0);
+            main.OnAppClose(onClosed);
             Thread.Sleep(300);
             Assert.True(scanHadEnded);
             Assert.Equal(1, calls);

@@ -149,10 +149,13 @@ namespace Security.Tests
                 Assert.Single(text.Split(new[] { $@"\lib\f{i:000}.dll" }, StringSplitOptions.None).Skip(1));
 
             Assert.Equal(1, report.CurrentPage);
+            Assert.False(report.PageUpCommand.CanExecute(null));
             report.PageUpCommand.Execute(null);
             Assert.Equal(1, report.CurrentPage);
             for (var i = 0; i <= pages.Length; i++) report.PageDownCommand.Execute(null);
             Assert.Equal(pages.Length, report.CurrentPage);
+            Assert.False(report.PageDownCommand.CanExecute(null));
+            Assert.True(report.PageUpCommand.CanExecute(null));
             report.CurrentPage = 0;
             Assert.Equal(1, report.CurrentPage);
             report.CurrentPage = 999;

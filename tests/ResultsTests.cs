@@ -4,6 +4,7 @@
  * rule and the order of computers.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -95,7 +96,7 @@ namespace Security.Tests
             var files = computers.Select(c => c.Items.Cast<ThreatInfoFileItem>().ToList()).ToList();
             Assert.Equal(new[] { "tool.exe", "a.dll" }, files[0].Select(f => f.Name));
             Assert.Equal(new[] { "b.txt", "tool.exe" }, files[1].Select(f => f.Name));
-            Assert.Equal<UiFinalVerdict>(new[] { UiFinalVerdict.Malware, UiFinalVerdict.InProgress }, files[0].Select(f => f.Verdict));
+            Assert.Equal(new List<UiFinalVerdict> { UiFinalVerdict.Malware, UiFinalVerdict.InProgress }, files[0].Select(f => f.Verdict).ToList());
             Assert.Equal(new[] { "PC-A", "PC-B" }, files[1][1].Computers.Select(c => c.Name));
             Assert.All(files.SelectMany(f => f), f => Assert.Empty(f.Items));
 
@@ -103,7 +104,7 @@ namespace Security.Tests
             var byFile = _viewModel.FileItems.Cast<ThreatInfoFileItem>().ToList();
             Assert.Equal(new[] { "tool.exe", "a.dll", "b.txt" }, byFile.Select(f => f.Name));
             Assert.Equal(new[] { 2, 1, 1 }, byFile.Select(f => f.ComputersCount));
-            Assert.Equal<UiFinalVerdict>(new[] { UiFinalVerdict.Malware, UiFinalVerdict.InProgress, UiFinalVerdict.Clean }, byFile.Select(f => f.Verdict));
+            Assert.Equal(new List<UiFinalVerdict> { UiFinalVerdict.Malware, UiFinalVerdict.InProgress, UiFinalVerdict.Clean }, byFile.Select(f => f.Verdict).ToList());
             Assert.Equal(new[] { "PC-A", "PC-B" }, byFile[0].Items.Cast<ThreatInfoComputerItem>().Select(c => c.Name));
             Assert.Equal(new[] { "PC-B" }, byFile[2].Items.Cast<ThreatInfoComputerItem>().Select(c => c.Name));
         }

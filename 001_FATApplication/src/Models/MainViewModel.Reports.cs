@@ -1,13 +1,13 @@
+/*
+ * Reports part of the main view model: the report kind the Report menu chose, which the next
+ * report window's ReportViewModel builds for the shown scan.
+ */
 using APTAT.DAL.Types;
 
 namespace FAT.Application.Models
 {
     public partial class MainViewModel
     {
-        /// <summary>
-        /// The report the next report window builds; the Report menu items set it before opening
-        /// the window.
-        /// </summary>
         public ReportKind ReportKind { get; private set; }
 
         public void SetReportKind(ReportKind kind)

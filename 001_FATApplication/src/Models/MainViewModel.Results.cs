@@ -90,12 +90,12 @@ namespace FAT.Application.Models
             CurrentScanResult = result;
             var computers = (result?.ComputerResults ?? new IFatScanComputerResult[0])
                 .OrderBy(c => c, new ScanComputerResultComparer()).ToList();
-            var occurrences = computers
+            var groups = computers
                 .SelectMany(c => (c.BadFiles ?? new IFatFileResult[0]).Select(f => new { Computer = c, File = f }))
                 .GroupBy(o => string.IsNullOrEmpty(o.File.Sha1) ? o.File.Path : o.File.Sha1, StringComparer.OrdinalIgnoreCase)
                 .ToList();
             var holders = new Dictionary<IFatFileResult, IList<IFatScanComputerResult>>();
-            foreach (var group in occurrences)
+            foreach (var group in groups)
             {
                 IList<IFatScanComputerResult> groupComputers = group.Select(o => o.Computer).Distinct().ToList();
                 foreach (var occurrence in group)
@@ -104,8 +104,8 @@ namespace FAT.Application.Models
 
             ComputerItems = computers.Select(c => (IThreatInfoItem)new ThreatInfoComputerItem(c,
                 (c.BadFiles ?? new IFatFileResult[0]).Select(f => new ThreatInfoFileItem(f, holders[f], null)))).ToList();
-            FileItems = occurrences.Select(g => (IThreatInfoItem)new ThreatInfoFileItem(g.First().File, holders[g.First().File],
-                holders[g.First().File].Select(c => new ThreatInfoComputerItem(c, null)))).ToList();
+            FileItems = groups.Select(g => g.First().File).Select(f => (IThreatInfoItem)new ThreatInfoFileItem(f, holders[f],
+                holders[f].Select(c => new ThreatInfoComputerItem(c, null)))).ToList();
             // The rows of the previous result are gone from the lists.
             SelectedItems = new ObservableCollection<IThreatInfoItem>();
 

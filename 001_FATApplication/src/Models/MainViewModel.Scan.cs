@@ -189,7 +189,8 @@ namespace FAT.Application.Models
 
             var cancellation = new CancellationTokenSource();
             _scanCancellation = cancellation;
-            _progressByComputer.Clear();
+            lock (_progressByComputer)
+                _progressByComputer.Clear();
             ScanProgress = 0;
             ScannedFilesCount = 0;
             FoundMalwareCount = 0;
@@ -214,12 +215,15 @@ namespace FAT.Application.Models
         {
             Post(() =>
             {
-                _progressByComputer[item.ComputerGuid] = item;
+                lock (_progressByComputer)
+                {
+                    _progressByComputer[item.ComputerGuid] = item;
+                    ScannedFilesCount = _progressByComputer.Values.Sum(p => p.TotalFilesCount);
+                    FoundMalwareCount = _progressByComputer.Values.Sum(p => p.MalwareFilesCount);
+                }
                 ScanProgress = item.ProgressPercentage;
                 CurrentScanStage = item.ScanStage;
                 ScanStatusMessage = item.StatusMessage;
-                ScannedFilesCount = _progressByComputer.Values.Sum(p => p.TotalFilesCount);
-                FoundMalwareCount = _progressByComputer.Values.Sum(p => p.MalwareFilesCount);
             });
         }
 

@@ -39,9 +39,9 @@ namespace FAT.Application.Models
         private bool _isAutoDiscoveryInProgress;
         private bool? _selectDiscoveryResults = false;
         /// <summary>
-        /// The action of a pending close; taken by the first stop that ends, so it runs once.
+        /// 1 once a close action has run: closing is final.
         /// </summary>
-        private Action _closeAction;
+        private int _closed;
 
         public event EventHandler<DomainEventArgs> ErrorOccurred;
 
@@ -154,18 +154,17 @@ namespace FAT.Application.Models
 
         /// <summary>
         /// Stops discovery, statistics and a running scan, then runs onClosed on the UI context.
-        /// MainView calls this again when the scan reports its end; the action still runs once.
+        /// MainView calls this again when the stopped scan reports its end; only the first action
+        /// to come due runs.
         /// </summary>
         public void OnAppClose(Action onClosed)
         {
-            _closeAction = onClosed;
             StopAutoDiscovery();
             _statistics.Stop();
             StopRunningScanAsync().ContinueWith(t =>
             {
-                var action = Interlocked.Exchange(ref _closeAction, null);
-                if (action != null)
-                    Post(action);
+                if (Interlocked.Exchange(ref _closed, 1) == 0)
+                    Post(onClosed);
             });
         }
 

@@ -168,7 +168,7 @@ namespace FAT.Application.Services
                 var result = results[i];
                 var counter = _counters.GetCounter(result.TargetUid);
                 int index = i;
-                var lastReport = TimeSpan.MinValue;
+                var lastReport = TimeSpan.Zero;
                 Action<bool> report = force =>
                 {
                     if (!force && _timer.Elapsed - lastReport < ReportInterval)
