@@ -20,6 +20,10 @@ using Newtonsoft.Json.Linq;
 using Valkyrie.WebApiProvider;
 using Xunit;
 
+// The settings and the provider's proxy are process-wide, and these tests change both: test classes
+// run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     public class MainTests : IDisposable

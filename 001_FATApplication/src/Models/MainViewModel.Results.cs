@@ -111,6 +111,7 @@ namespace FAT.Application.Models
 
             RaisePropertyChanged(@"CurrentScanResult");
             RaisePropertyChanged(@"CurrentScanAvailable");
+            _submitEmailCommand.RaiseCanExecuteChanged();
             RaisePropertyChanged(@"ValkyrieDetailsLink");
             RaisePropertyChanged(@"ComputerItems");
             RaisePropertyChanged(@"FileItems");

@@ -235,7 +235,6 @@ namespace FAT.Application.Models
             {
                 ShowScanResult(scan.Result);
                 PreviousScansViewModel.Reload();
-                _submitEmailCommand.RaiseCanExecuteChanged();
             }
             IsScanInProgress = false;
             ScanProcessCompleted?.Invoke(this, EventArgs.Empty);
