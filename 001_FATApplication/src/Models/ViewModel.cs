@@ -1,20 +1,17 @@
 /*
- * Base of the view models: property-change notification, an error text and a busy flag, and the
- * loaded/unloaded commands a view runs, which call the overridable InvokeViewLoaded and
+ * Base of the view models: property-change notification (DomainObject), an error text and a busy
+ * flag, and the loaded/unloaded commands a view runs, which call the overridable InvokeViewLoaded and
  * InvokeViewUnloaded.
  */
-using System.ComponentModel;
 using System.Windows.Input;
 
 namespace FAT.Application.Models
 {
-    public class ViewModel : INotifyPropertyChanged
+    public class ViewModel : DomainObject
     {
         private string _error;
 
         private bool _isBusy;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public ViewModel()
         {
@@ -44,11 +41,6 @@ namespace FAT.Application.Models
                 _isBusy = value;
                 RaisePropertyChanged(@"IsBusy");
             }
-        }
-
-        public void RaisePropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         protected virtual void InvokeViewLoaded(object arg)
