@@ -30,11 +30,6 @@ namespace Security.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "fat-main-" + Guid.NewGuid().ToString("N"));
 
-        public MainTests()
-        {
-            Settings.Default["autoDiscoveryRanges"] = "127.0.0.1";
-        }
-
         public void Dispose()
         {
             if (Directory.Exists(_folder))

@@ -81,8 +81,14 @@ namespace Security.Tests
         {
             using (var host = new ServerHost())
             {
-                var viewModel = NewMainViewModel(NewAptService(host.BaseUri), host.BaseUri);
+                var apt = NewAptService(host.BaseUri);
+                var progress = new List<double>();
+                apt.ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+                var viewModel = NewMainViewModel(apt, host.BaseUri);
                 Assert.Null((await ScanThroughMainViewModel(viewModel)).Error);
+                // 0 % while this computer's files are counted, 100 % when the scan completes.
+                Assert.Equal(0, progress.First());
+                Assert.Equal(100, progress.Last());
 
                 var result = viewModel.CurrentScanResult;
                 Assert.True(viewModel.ShowResult);

@@ -98,6 +98,8 @@ namespace FAT.Application
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            Messages.AppMessages.FilterMessages.Send((a) => a.Target = this.treeList);
+
             if (RadContextMenu.GetContextMenu(treeList) != null)
                 return;
 
@@ -118,8 +120,6 @@ namespace FAT.Application
 
             menu.Items.Add(item);
             RadContextMenu.SetContextMenu(treeList, menu);
-
-            Messages.AppMessages.FilterMessages.Send((a) => a.Target = this.treeList);
         }
 
         private void treeList_RowIsExpandedChanged(object sender, RowEventArgs e)

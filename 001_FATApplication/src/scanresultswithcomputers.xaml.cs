@@ -87,6 +87,9 @@ namespace FAT.Application
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Points the shared search control at this tree list at every load.
+            Messages.AppMessages.FilterMessages.Send(new Action<SearchUserControl>(a => a.Target = treeList));
+
             // Loaded can fire more than once, so the context menu is built only on the first load.
             if (RadContextMenu.GetContextMenu(treeList) != null) return;
             var menu = new RadContextMenu { IconColumnWidth = 0, Width = 250};
@@ -101,9 +104,6 @@ namespace FAT.Application
             detailsItem.SetVisibilityBinding();
             menu.Items.Add(detailsItem);
             RadContextMenu.SetContextMenu(treeList, menu);
-
-            // Points the shared search control at this tree list.
-            Messages.AppMessages.FilterMessages.Send(new Action<SearchUserControl>(a => a.Target = treeList));
         }
 
         private void treeList_DistinctValuesLoading(object sender, GridViewDistinctValuesLoadingEventArgs e)

@@ -192,6 +192,7 @@ namespace FAT.Application.Models
             lock (_progressByComputer)
                 _progressByComputer.Clear();
             ScanProgress = 0;
+            CurrentScanStage = ScanStage.NotStarted;
             ScannedFilesCount = 0;
             FoundMalwareCount = 0;
             ScanStatusMessage = null;

@@ -185,7 +185,8 @@ namespace FAT.Application.Services
                         UnknownFilesCount = counter.Unknown,
                         FailedToAnalyzeFilesCount = counter.NotAnalyzed,
                         NoVerdictFilesCount = counter.InAnalysis,
-                        ProgressPercentage = (index + counter.Percentage / 100) * 100 / results.Length
+                        // The computer's share stays at 0 while its files are being counted.
+                        ProgressPercentage = (index + (result.ScanStage == ScanStage.Scanning ? 0 : counter.Percentage / 100)) * 100 / results.Length
                     });
                 };
                 var verdicts = new Dictionary<string, IBasicInfoResponse>(StringComparer.OrdinalIgnoreCase);

@@ -42,6 +42,18 @@ namespace FAT.Application.Views
             _viewModel.ScanProcessCompleted += OnScanCompleted;
             _viewModel.ErrorOccurred += OnErrorOccurred;
             _viewModel.ValkyrieAnalyzeCompleted += ViewModelOnValkyrieAnalyzeCompleted;
+            _viewModel.PropertyChanged += ViewModelOnPropertyChanged;
+        }
+
+        private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // The first shown scan makes SearchTextBox2 the visible box: it takes the list that
+            // SearchTextBox filtered, and the Computers tab is shown, which loads (when another tab
+            // was shown) and takes it.
+            if (e.PropertyName != @"CurrentScanAvailable" || !_viewModel.CurrentScanAvailable || SearchTextBox2.Target != null)
+                return;
+            SearchTextBox2.Target = SearchTextBox.Target;
+            ResultTabs.SelectedIndex = 0;
         }
 
         [MessageReceiver]
