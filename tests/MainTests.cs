@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using APTAT.Application.Services.EventArgs;
 using APTAT.DeploymentCore.Directory;
 using FAT.Application;
 using FAT.Application.Models;
@@ -67,8 +66,6 @@ namespace Security.Tests
             public volatile bool Ended;
 
             public event EventHandler<ScanProgressItem> ProgressChanged { add { } remove { } }
-
-            public event EventHandler<GetModifiedResultsForOperationEventArgs> ModifiedResultsReceived { add { } remove { } }
 
             public async Task<ScanOperationResult> ScanAsync(IList<DirectoryItem> targets, DevicesSourceDescription source, bool isQuickScan, CustomScanOptions customOptions, CancellationToken token)
             {

@@ -22,7 +22,7 @@ using Newtonsoft.Json;
 
 namespace ValkyrieServer
 {
-    public sealed class StandInServer : IDisposable
+    public sealed class StandInServer
     {
         /// <summary>The standard antivirus test file, the one content judged malware.</summary>
         public const string EicarTestString = @"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*";
@@ -66,7 +66,6 @@ namespace ValkyrieServer
         public Uri BaseUri { get; private set; }
 
         public string[] RequestedPaths => Snapshot(_requests);
-        public string[] RegisteredMachineIds => Snapshot(_apiKeys.Keys);
         public UploadRecord[] Uploads => Snapshot(_uploads);
         public ScanRecord[] Scans => Snapshot(_scans.Values);
         public SubmittedPath[] SubmittedPaths => Snapshot(_paths);
@@ -88,8 +87,6 @@ namespace ValkyrieServer
             _listener?.Close();
             _thread?.Join(5000);
         }
-
-        public void Dispose() => Stop();
 
         private T[] Snapshot<T>(IEnumerable<T> items)
         {

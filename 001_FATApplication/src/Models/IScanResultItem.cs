@@ -1,28 +1,10 @@
 /*
- * One target's scan result as the scan reports it (ScanResultItem).
+ * One target's scan result (ScanResultItem), as GetModifiedResultsForOperationEventArgs carries it.
+ * Nothing reads its members.
  */
-using System;
-
 namespace FAT.Application.Models
 {
     public interface IScanResultItem
     {
-        Guid TargetUid { get; }
-
-        ScanStage ScanStage { get; }
-
-        string StatusMessage { get; }
-
-        IBadFileItem[] BadFiles { get; }
-
-        int TotalFilesCount { get; }
-
-        int CleanFilesCount { get; }
-
-        int MalwareFilesCount { get; }
-
-        int UnknownFilesCount { get; }
-
-        double Percentage { get; }
     }
 }

@@ -4,8 +4,8 @@
  * finished operation with its results. The local computer is scanned here: the files of the chosen
  * areas, kept and de-duplicated by IDistinctFileHelper, each hashed (SHA-1) and looked up, uploaded
  * when the service asks for it, and every path of each SHA-1 handed to the service. Another
- * computer goes through the RemoteAgent stand-in. Progress, per-computer counts and elapsed time
- * are reported on the scanning thread.
+ * computer goes through the RemoteAgent stand-in. Progress and per-computer counts are reported on
+ * the scanning thread.
  */
 using System;
 using System.Collections.Generic;
@@ -16,8 +16,6 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using APTAT.Application.Models.Apt;
-using APTAT.Application.Services.EventArgs;
 using APTAT.Common;
 using APTAT.Core;
 using APTAT.Core.Valkyrie;
@@ -33,8 +31,6 @@ namespace FAT.Application.Services
     public interface IAptService
     {
         event EventHandler<ScanProgressItem> ProgressChanged;
-
-        event EventHandler<GetModifiedResultsForOperationEventArgs> ModifiedResultsReceived;
 
         Task<ScanOperationResult> ScanAsync(IList<DirectoryItem> targets, DevicesSourceDescription source, bool isQuickScan, CustomScanOptions customOptions, CancellationToken token);
 
@@ -72,8 +68,6 @@ namespace FAT.Application.Services
         }
 
         public event EventHandler<ScanProgressItem> ProgressChanged;
-
-        public event EventHandler<GetModifiedResultsForOperationEventArgs> ModifiedResultsReceived;
 
         /// <summary>
         /// A cancelled scan still ends, is saved and comes back: the targets not finished end
@@ -212,7 +206,6 @@ namespace FAT.Application.Services
                     LogHelper.Trace(canceled ? TraceEventType.Information : TraceEventType.Error, $"Scan of {result.Name} ended {result.ScanStage}: {e}");
                 }
                 report(true);
-                RaiseModifiedResults(results, verdicts, false);
             }
             _timer.Stop();
 
@@ -220,7 +213,6 @@ namespace FAT.Application.Services
             _operations.Close(operation, results.Any(r => r.ScanStage == ScanStage.Canceled) ? ScanStatusEnum.Canceled : ScanStatusEnum.Completed, results);
             var scanResult = new ScanOperationResult(operation, results);
             _dataService.SaveScanOperationResult(scanResult);
-            RaiseModifiedResults(results, new Dictionary<string, IBasicInfoResponse>(), true);
             return scanResult;
         }
 
@@ -368,31 +360,6 @@ namespace FAT.Application.Services
                 foreach (var subdirectory in subdirectories.Where(d => (d.Attributes & FileAttributes.ReparsePoint) == 0))
                     pending.Push(subdirectory);
             }
-        }
-
-        private void RaiseModifiedResults(FatScanComputerResult[] results, IDictionary<string, IBasicInfoResponse> verdicts, bool completed)
-        {
-            var computers = results.Select(r =>
-            {
-                var counter = _counters.GetCounter(r.TargetUid);
-                return (IScanResultItem)new ScanResultItem
-                {
-                    TargetUid = r.TargetUid,
-                    TotalFilesCount = r.TotalFilesCount,
-                    UnknownFilesCount = r.UnknownFilesCount,
-                    BadFiles = r.BadFiles,
-                    ScanStage = r.ScanStage,
-                    Modified = _timer.Elapsed,
-                    StatusMessage = r.StatusMessage,
-                    FailedToAnalyzeFilesCount = r.NotAnalyzedFilesCount,
-                    NoVerdictFilesCount = r.InAnalysisFilesCount,
-                    MalwareFilesCount = r.MalwareFilesCount,
-                    CleanFilesCount = r.CleanFilesCount,
-                    Percentage = counter.Percentage
-                };
-            }).ToArray();
-            var files = verdicts.Select(v => (IFileVerdictContext)new FileVerdictContext(v.Key, v.Value, DateTime.Now)).ToArray();
-            ModifiedResultsReceived?.Invoke(this, new GetModifiedResultsForOperationEventArgs(computers, files, completed));
         }
     }
 }

@@ -1,7 +1,6 @@
 /*
  * Keeps the scan operations of this run of the program. The manager opens an operation when a
- * scan starts, refusing a second one while another is in progress, and closes it with the totals
- * of its computers.
+ * scan starts and closes it with the totals of its computers.
  */
 using System;
 using System.Collections;
@@ -60,22 +59,17 @@ namespace FAT.Application.Services
 
         public ScanOperation Open(string devicesSourceDescription, bool isQuickScan, int computersCount)
         {
-            lock (_operations)
+            var operation = new ScanOperation
             {
-                if (_operations.Any(o => o.Status == ScanStatusEnum.InProgress))
-                    throw new InvalidOperationException("A scan is already in progress.");
-                var operation = new ScanOperation
-                {
-                    OperationUid = Guid.NewGuid(),
-                    Started = DateTime.Now,
-                    DevicesSourceDescription = devicesSourceDescription,
-                    IsQuickScan = isQuickScan,
-                    ComputersCount = computersCount,
-                    Status = ScanStatusEnum.InProgress
-                };
-                _operations.Add(operation);
-                return operation;
-            }
+                OperationUid = Guid.NewGuid(),
+                Started = DateTime.Now,
+                DevicesSourceDescription = devicesSourceDescription,
+                IsQuickScan = isQuickScan,
+                ComputersCount = computersCount,
+                Status = ScanStatusEnum.InProgress
+            };
+            _operations.Add(operation);
+            return operation;
         }
 
         /// <summary>

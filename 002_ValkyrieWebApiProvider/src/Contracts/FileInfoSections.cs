@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace Valkyrie.WebApiProvider.Contracts
 {
     /// <summary>
-    /// Sections of an analysis report. Only the SHA-1 is read; the other sections are kept
-    /// whole as the service sends them.
+    /// Sections of an analysis report. Only the SHA-1 is read; the other sections are read as
+    /// empty objects.
     /// </summary>
     public class BasicFileInfo
     {
