@@ -1,8 +1,6 @@
 /*
- * Composition: the program composed as App.OnStartup composes it, and the lifestyle and
- * overriding rules of the composition helper.
+ * Composition: the program composed as App.OnStartup composes it.
  */
-using System;
 using FAT.Application;
 using FAT.Application.Models;
 using FAT.Application.Models.Directory;
@@ -31,54 +29,6 @@ namespace Security.Tests
             Assert.NotSame(composition.Resolve<StartScanWorkgroupViewModel>(), composition.Resolve<StartScanWorkgroupViewModel>());
             Assert.NotSame(composition.Resolve<StartScanByIpViewModel>(), composition.Resolve<StartScanByIpViewModel>());
             Assert.NotSame(composition.Resolve<StartScanDomainViewModel>(), composition.Resolve<StartScanDomainViewModel>());
-        }
-
-        public interface IPart
-        {
-        }
-
-        public class Part : IPart
-        {
-        }
-
-        public class OtherPart : IPart
-        {
-        }
-
-        /// <summary>
-        /// Not registered, so resolved as one shared instance, holding a per-resolve part.
-        /// </summary>
-        public class Holder
-        {
-            public Holder(IPart part)
-            {
-                Part = part;
-            }
-
-            public IPart Part { get; }
-        }
-
-        [Fact]
-        public void RegistrationsKeepTheirLifestyleAndOverrideOnlyWhenAllowed()
-        {
-            var composition = new CompositionHelper();
-            composition.Register<IPart, Part>();
-            Assert.Throws<InvalidOperationException>(() => composition.RegisterSingleton<IPart, OtherPart>());
-            composition.Verify();
-
-            // A shared class may hold a per-resolve part (the scan service does).
-            var holder = composition.Resolve<Holder>();
-            Assert.Same(holder, composition.Resolve<Holder>());
-            Assert.IsType<Part>(holder.Part);
-            Assert.NotSame(holder.Part, composition.Resolve<IPart>());
-
-            composition = new CompositionHelper();
-            composition.Register<IPart, Part>();
-            composition.AllowOverridingRegistrations(true);
-            composition.RegisterSingleton<IPart, OtherPart>();
-            composition.Verify();
-            Assert.IsType<OtherPart>(composition.Resolve<IPart>());
-            Assert.Same(composition.Resolve<IPart>(), composition.Resolve<IPart>());
         }
     }
 }

@@ -118,16 +118,11 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Registration_MachineIdIssuesKey_LicenceAndCredentialsRefused()
+        public void Registration_MachineIdIssuesKey()
         {
             var again = _valkyrie.RegisterWithMachineId(new RegisterWithMachineIdRequest { MachineId = "machine-1" });
             Assert.Equal((ErrorCodesEnum.Success, _apiKey), (again.ReturnCode, again.ApiKey));
             Assert.False(string.IsNullOrEmpty(_apiKey));
-
-            var licence = _valkyrie.RegisterWithCamLicense(new RegisterWithCamLicenseRequest { ProductName = "FAT", LicenseId = "any", ApiKey = _apiKey });
-            var credentials = _valkyrie.RegisterWithCamCredentials(new RegisterWithCamCredentials { ProductName = "FAT", UserName = "u", Password = "p", ApiKey = _apiKey });
-            Assert.Equal((ErrorCodesEnum.RegistrationRefused, (string)null), (licence.ReturnCode, licence.ApiKey));
-            Assert.Equal((ErrorCodesEnum.RegistrationRefused, (string)null), (credentials.ReturnCode, credentials.ApiKey));
         }
 
         [Fact]

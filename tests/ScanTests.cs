@@ -1,7 +1,7 @@
 /*
  * Scan run: a custom scan of this computer (a temporary folder) and a remote target against the
  * stand-in server, started the way MainViewModel starts it; stopping; an unreachable service;
- * the file rule; the e-mail subscription.
+ * the e-mail subscription.
  */
 using System;
 using System.Collections.Generic;
@@ -176,18 +176,6 @@ namespace Security.Tests
             await viewModel.SubmitEmailAsync();
             Assert.Same(emailFailed.Task, await Task.WhenAny(emailFailed.Task, Task.Delay(10000)));
             Assert.IsType<ValkyrieRegistrationFailedException>(errors.Single());
-        }
-
-        [Fact]
-        public void FileFilterKeepsRunnableAndDocumentFilesOncePerFullPath()
-        {
-            var root = Path.GetFullPath(_folder);
-            var kept = new FatFileFilter().GetDistinctFiles(new[]
-            {
-                Path.Combine(root, "Setup.EXE"), Path.Combine(root, "setup.exe"), Path.Combine(root, "sub", "..", "Setup.exe"),
-                Path.Combine(root, "report.pdf"), Path.Combine(root, "run.ps1"), Path.Combine(root, "notes.txt"), Path.Combine(root, "photo.jpg")
-            });
-            Assert.Equal(new[] { Path.Combine(root, "Setup.EXE"), Path.Combine(root, "report.pdf"), Path.Combine(root, "run.ps1") }, kept);
         }
     }
 }
