@@ -47,12 +47,13 @@ namespace FAT.Application.Views
 
         private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The first shown scan makes SearchTextBox2 the visible box: it takes the list that
-            // SearchTextBox filtered, and the Computers tab is shown, which loads (when another tab
-            // was shown) and takes it.
-            if (e.PropertyName != @"CurrentScanAvailable" || !_viewModel.CurrentScanAvailable || SearchTextBox2.Target != null)
+            if (e.PropertyName != @"CurrentScanAvailable" || !_viewModel.CurrentScanAvailable)
                 return;
-            SearchTextBox2.Target = SearchTextBox.Target;
+            // The first shown scan makes SearchTextBox2 the visible box: it takes the list that
+            // SearchTextBox filtered. The Computers tab shows each scan; when another tab was
+            // shown, it loads and takes the visible box.
+            if (SearchTextBox2.Target == null)
+                SearchTextBox2.Target = SearchTextBox.Target;
             ResultTabs.SelectedIndex = 0;
         }
 
