@@ -118,7 +118,7 @@ namespace Security.Tests
                 Assert.Null(main.TcpPort);
                 Assert.Null(ProxySettings.Proxy);
 
-                main.OnPortChanged(5001, 5002);
+                main.OnPortChanged(5001, 50002);
                 var proxy = main.ProxySettings;
                 proxy.UseProxy = true;
                 proxy.Address = "127.0.0.1";
@@ -139,7 +139,7 @@ namespace Security.Tests
                 ProxySettings.Proxy = null;
                 main = Compose().Resolve<MainViewModel>();
                 main.OnLoadedCommand.Execute(true);
-                Assert.Equal("5002", main.TcpPort);
+                Assert.Equal("50002", main.TcpPort);
                 Assert.Equal("5001", main.UdpPort);
                 Assert.Equal("127.0.0.1", main.ProxySettings.Address);
                 Assert.Equal(new Uri("http://127.0.0.1:3128/"), Assert.IsType<WebProxy>(ProxySettings.Proxy).Address);

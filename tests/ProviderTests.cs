@@ -104,7 +104,8 @@ namespace Security.Tests
             Assert.Equal((submitted.AnalysisId, ValkyrieVerdict.Clean), (status.AnalysisId, status.Verdict));
             var result = _valkyrie.CheckAnalysisResult(new CheckAnalysisResultRequest(submitted.AnalysisId, _apiKey));
             Assert.Equal($"SHA1: {sha1} Verdict: Clean", result.ToString());
-            Assert.Equal(ErrorCodesEnum.AnalysisNotFound, _valkyrie.CheckAnalysisResult(new CheckAnalysisResultRequest("nope", _apiKey)).ReturnCode);
+            var missing = _valkyrie.CheckAnalysisResult(new CheckAnalysisResultRequest("nope", _apiKey));
+            Assert.Equal((ErrorCodesEnum.AnalysisNotFound, "SHA1:  Verdict: Unknown"), (missing.ReturnCode, missing.ToString()));
 
             var bySha1 = _valkyrie.SubmitToManualAnalysisWithoutUpload(new SubmitToManualRequestSHA1 { ApiKey = _apiKey, SHA1 = sha1 });
             Assert.Equal(ErrorCodesEnum.Success, bySha1.ReturnCode);

@@ -46,11 +46,10 @@ namespace FAT.Application
                 if (res != null)
                     _full.Dispatcher.BeginInvoke((Action) delegate()
                     {
-                        using (var stream = res.Stream)
-                        {
-                            // create a PDF document source from it
-                            _full.pdf.DocumentSource = new PdfDocumentSource(stream);
-                        }
+                        // Left open: the document source still reads the stream while it loads.
+                        var stream = res.Stream;
+                        // create a PDF document source from it
+                        _full.pdf.DocumentSource = new PdfDocumentSource(stream);
                     });
             });
             

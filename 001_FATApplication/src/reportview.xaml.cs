@@ -66,10 +66,9 @@ namespace FAT.Application
             // the code raising the event has returned.
             Dispatcher.BeginInvoke(new Action( () =>
             {
-                using (var stream = new MemoryStream(_viewModel.DocumentBytes))
-                {
-                    pdfViewer.DocumentSource = new Telerik.Windows.Documents.Fixed.PdfDocumentSource(stream);
-                }
+                // Left open: the viewer still reads pages from the stream after the source is built.
+                var stream = new MemoryStream(_viewModel.DocumentBytes);
+                pdfViewer.DocumentSource = new Telerik.Windows.Documents.Fixed.PdfDocumentSource(stream);
             }));
         }
 

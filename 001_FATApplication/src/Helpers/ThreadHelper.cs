@@ -12,26 +12,26 @@ namespace FAT.Application.Helpers
 
         /// <summary>
         /// Starts a single STA thread with its own dispatcher on first use and blocks until that
-        /// dispatcher is running, so the first BeginInvoke has something to post to.
+        /// dispatcher exists, so the first BeginInvoke has something to post to.
         /// </summary>
         private Dispatcher Dispatcher
         {
             get
             {
-                if (_thread == null)
+                // Checked and started under the lock, so concurrent first callers start one thread
+                // and all wait for its dispatcher; the PulseAll from DispatcherStarted cannot come
+                // before a Wait has released the lock.
+                lock (_sync)
                 {
-                    _thread = new Thread(OnStart) { Name = "NewThread" };
-                    _thread.SetApartmentState(ApartmentState.STA);
-                    _thread.IsBackground = true;
-
-                    // Start is called while holding the lock, so the Pulse from DispatcherStarted
-                    // cannot happen before Wait has released the lock; this is what prevents a
-                    // lost wakeup.
-                    lock (_sync)
+                    if (_thread == null)
                     {
+                        _thread = new Thread(OnStart) { Name = "NewThread" };
+                        _thread.SetApartmentState(ApartmentState.STA);
+                        _thread.IsBackground = true;
                         _thread.Start();
-                        Monitor.Wait(_sync);
                     }
+                    while (Dispatcher.FromThread(_thread) == null)
+                        Monitor.Wait(_sync);
                 }
 
                 return Dispatcher.FromThread(_thread);
@@ -87,7 +87,7 @@ namespace FAT.Application.Helpers
         {
             lock (_sync)
             {
-                Monitor.Pulse(_sync);
+                Monitor.PulseAll(_sync);
             }
         }
     }

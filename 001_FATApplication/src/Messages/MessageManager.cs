@@ -127,22 +127,25 @@ namespace FAT.Application.Messages
         public void PublishMessage(params object[] messageParameters)
         {
             var currentMessageContract = new MessageContract(messageParameters.Select(e => e.GetType()).ToArray());
-            // Lookups during publishing are done without the lock, so they can run while
-            // RegisterListener changes the same dictionaries.
-            if (!_messageContractAndTypeMethodMap.ContainsKey(currentMessageContract)) return;
-            foreach (var typeAndMethod in _messageContractAndTypeMethodMap[currentMessageContract])
+            // Lookups take the same lock as RegisterListener, so they never run while it changes
+            // the same dictionaries; the calls themselves are only queued here.
+            lock (_sync)
             {
-                foreach (var viewModelHandler in _typeAndVmMap[typeAndMethod.Item1])
+                if (!_messageContractAndTypeMethodMap.ContainsKey(currentMessageContract)) return;
+                foreach (var typeAndMethod in _messageContractAndTypeMethodMap[currentMessageContract])
                 {
-                    if (!viewModelHandler.IsAlive || viewModelHandler.Target == null) continue;
-                    var viewModel = viewModelHandler.Target;
-                    var action = new Action(() => typeAndMethod.Item2.Invoke(viewModel, messageParameters));
-                    // UI elements get the call on their own dispatcher; every other receiver runs
-                    // on the thread pool, in no set order.
-                    if (viewModel is UIElement)
-                        ((UIElement)viewModel).Dispatcher.BeginInvoke(action);
-                    else
-                        ThreadPool.QueueUserWorkItem(arg => action());
+                    foreach (var viewModelHandler in _typeAndVmMap[typeAndMethod.Item1])
+                    {
+                        if (!viewModelHandler.IsAlive || viewModelHandler.Target == null) continue;
+                        var viewModel = viewModelHandler.Target;
+                        var action = new Action(() => typeAndMethod.Item2.Invoke(viewModel, messageParameters));
+                        // UI elements get the call on their own dispatcher; every other receiver runs
+                        // on the thread pool, in no set order.
+                        if (viewModel is UIElement)
+                            ((UIElement)viewModel).Dispatcher.BeginInvoke(action);
+                        else
+                            ThreadPool.QueueUserWorkItem(arg => action());
+                    }
                 }
             }
         }

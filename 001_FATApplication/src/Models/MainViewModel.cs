@@ -140,7 +140,7 @@ namespace FAT.Application.Models
         /// <summary>
         /// Stores the ports of the Options window. Nothing on the deployment side takes them yet.
         /// </summary>
-        public void OnPortChanged(short udpPort, short tcpPort)
+        public void OnPortChanged(ushort udpPort, ushort tcpPort)
         {
             try
             {
@@ -286,8 +286,8 @@ namespace FAT.Application.Models
         /// </summary>
         public class PortSettings
         {
-            public short Udp { get; set; }
-            public short Tcp { get; set; }
+            public ushort Udp { get; set; }
+            public ushort Tcp { get; set; }
         }
     }
 }

@@ -144,7 +144,7 @@ namespace FAT.Application.Views
             if (exception is InvalidOperationException || exception is ValkyrieRegistrationFailedException)
             {
                 var window = new ErrorWindow();
-                window.Text.Text = e.Error.Message;
+                window.Text.Text = exception.Message;
                 window.Owner = Application.Current.MainWindow;
                 window.ShowDialog();
             }
@@ -221,10 +221,10 @@ namespace FAT.Application.Views
             var result = window.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                short tcp2;
-                short.TryParse(_viewModel.TcpPort, out tcp2);
-                short udp2;
-                short.TryParse(_viewModel.UdpPort, out udp2);
+                ushort tcp2;
+                ushort.TryParse(_viewModel.TcpPort, out tcp2);
+                ushort udp2;
+                ushort.TryParse(_viewModel.UdpPort, out udp2);
                 // Notifies only when a value differs from the one captured before the dialog. The
                 // arguments go UDP first, then TCP.
                 if (tcp2 != tcp || udp2 != udp)

@@ -54,9 +54,9 @@ namespace Valkyrie.WebApiProvider.Contracts
 
         public override string ToString()
         {
-            // Reads SHA1 from BasicFileInfo rather than the top-level SHA1 property, so
-            // BasicFileInfo must be set or this throws NullReferenceException.
-            return $"SHA1: {BasicFileInfo.SHA1} Verdict: {Verdict}";
+            // Reads SHA1 from BasicFileInfo, or the top-level SHA1 property when a reply (an
+            // error, say) carries no BasicFileInfo.
+            return $"SHA1: {BasicFileInfo?.SHA1 ?? SHA1} Verdict: {Verdict}";
         }
     }
 }

@@ -67,15 +67,18 @@ namespace Valkyrie.WebApiProvider.Helpers
             // stream must be at position 0.
             long length = formBytes.Length + stream.Length + boundaryBytes.Length;
             webrequest.ContentLength = length;
-            Stream requestStream = webrequest.GetRequestStream();
-            requestStream.Write(formBytes, 0, formBytes.Length);
-            // The buffer is at most 4096 bytes; smaller files get a buffer of their own size. For
-            // an empty file the buffer has zero length and the loop ends at once.
-            byte[] buffer = new byte[Math.Min(4096, (int)stream.Length)];
-            int bytesRead;
-            while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
-                requestStream.Write(buffer, 0, bytesRead);
-            requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+            // The request stream is closed once the body is written, also when a write throws.
+            using (Stream requestStream = webrequest.GetRequestStream())
+            {
+                requestStream.Write(formBytes, 0, formBytes.Length);
+                // The buffer is at most 4096 bytes; smaller files get a buffer of their own size. For
+                // an empty file the buffer has zero length and the loop ends at once.
+                byte[] buffer = new byte[(int)Math.Min(4096, stream.Length)];
+                int bytesRead;
+                while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) != 0)
+                    requestStream.Write(buffer, 0, bytesRead);
+                requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+            }
             // The response is read only after the whole body is written. GetResponse throws
             // WebException on error status codes.
             using (StreamReader reader = new StreamReader(webrequest.GetResponse().GetResponseStream()))
@@ -129,7 +132,7 @@ namespace Valkyrie.WebApiProvider.Helpers
             sb.Append(HttpUtility.UrlEncode(fileName.Trim()));
             sb.Append("\"");
             sb.Append(Environment.NewLine);
-            sb.Append("Content-Type: application / octet - stream");
+            sb.Append("Content-Type: application/octet-stream");
             sb.Append(Environment.NewLine);
             sb.Append(Environment.NewLine);
         }

@@ -149,10 +149,10 @@ namespace FAT.Application.Models.Apt
             // Local computers sort first and online ones next. Names that start with a digit come
             // before other names, and the rest are ordinal string order. An empty or null Name
             // throws.
-            if ((x.IsLocal && !y.IsLocal) || (x.IsOnline && !y.IsOnline))
+            if ((x.IsLocal && !y.IsLocal) || (x.IsLocal == y.IsLocal && x.IsOnline && !y.IsOnline))
                 return -1;
 
-            if ((!x.IsLocal && y.IsLocal) || (!x.IsOnline && y.IsOnline))
+            if ((!x.IsLocal && y.IsLocal) || (x.IsLocal == y.IsLocal && !x.IsOnline && y.IsOnline))
                 return 1;
 
             if (char.IsDigit(x.Name[0]) && !(char.IsDigit(y.Name[0])))

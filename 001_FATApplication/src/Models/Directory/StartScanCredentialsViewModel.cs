@@ -44,10 +44,14 @@ namespace FAT.Application.Models.Directory
 
                 string error;
                 // Credentials are checked only when the current domain account is not used; a
-                // failure leaves its message in Error.
+                // failure leaves its message in Error and keeps the step.
                 if (!UseCurrentDomainForDeploy && !parent.ValidateCredentials(out error))
+                {
                     Error = error;
+                    return;
+                }
             }
+            base.OnStepChanging(success, previousStep, context);
         }
 
         public void CheckIfCanUseCurrentCredentials(IEnumerable<IComputer> computers)
