@@ -49,7 +49,7 @@ namespace Valkyrie.WebApiProvider
 
         private Uri FatSubmitFilePaths => new Uri(_valkyrieBaseUri, "fat_submit_file_paths");
 
-        private Uri FatEmailSubstcription => new Uri(_valkyrieBaseUri, "fat_email_subscription");
+        private Uri FatEmailSubscription => new Uri(_valkyrieBaseUri, "fat_email_subscription");
 
         /// <summary>
         /// Case-insensitive test over the whole URI text, so "staging" anywhere in host or path
@@ -87,16 +87,16 @@ namespace Valkyrie.WebApiProvider
         /// </summary>
         public StartAndFinalizeScanResponse EndScan(EndScanRequest request)
         {
-            StartAndFinalizeScanResponse responseObjct = null;
+            StartAndFinalizeScanResponse responseObject = null;
             try
             {
-                responseObjct = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
+                responseObject = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
             }
             catch (Exception e)
             {
-                // Intentionally surpressed
+                // Intentionally suppressed
             }
-            return responseObjct;
+            return responseObject;
         }
 
         /// <summary>
@@ -114,14 +114,14 @@ namespace Valkyrie.WebApiProvider
             {
                 try
                 {
-                    StartAndFinalizeScanResponse responseObjct = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
-                    lastResponse = responseObjct;
+                    StartAndFinalizeScanResponse responseObject = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
+                    lastResponse = responseObject;
                     // AptNoStartedScanFound also stops the loop, since no scan is left to end.
-                    isWork = (responseObjct.ReturnCode == ErrorCodesEnum.Success || responseObjct.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound);
+                    isWork = (responseObject.ReturnCode == ErrorCodesEnum.Success || responseObject.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound);
                 }
                 catch (Exception e)
                 {
-                    // Intentionally surpressed
+                    // Intentionally suppressed
                 }
                 finally
                 {
@@ -244,7 +244,7 @@ namespace Valkyrie.WebApiProvider
         {
             try
             {
-                return CallValkyrie<ValkyrieResponse>(FatEmailSubstcription, request);
+                return CallValkyrie<ValkyrieResponse>(FatEmailSubscription, request);
             }
             catch(Exception e)
             {
@@ -257,13 +257,13 @@ namespace Valkyrie.WebApiProvider
             }
         }
 
-        //May be helpfull in testing
+        //May be helpful in testing
         public Uri GetBaseUri()
         {
             return _valkyrieBaseUri;
         }
 
-        //May be helpfull in testing
+        //May be helpful in testing
         public void SetBaseUri(Uri uri)
         {
             _valkyrieBaseUri = uri;

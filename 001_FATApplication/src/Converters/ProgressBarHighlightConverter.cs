@@ -20,25 +20,25 @@ namespace FAT.Application.Converters
 
             var brush = (Brush)values[0];
             var width = (double)values[1];
-            var heigth = (double)values[2];
+            var height = (double)values[2];
 
             // A zero, infinite or NaN size cannot make a usable tile, so null is returned.
             if (width <= 0 || double.IsInfinity(width) || double.IsNaN(width)
-                || heigth <= 0 || double.IsInfinity(heigth) || double.IsNaN(heigth))
+                || height <= 0 || double.IsInfinity(height) || double.IsNaN(height))
                 return null;
 
             var textureBrush = new DrawingBrush();
             var stripeWidth = width * 2;
             // The tile is twice the bar width and begins at -width, so the highlight begins just
             // left of the bar and slides across it.
-            textureBrush.Viewbox = textureBrush.Viewport = new Rect(-width, 0, stripeWidth, heigth);
+            textureBrush.Viewbox = textureBrush.Viewport = new Rect(-width, 0, stripeWidth, height);
             textureBrush.ViewboxUnits = textureBrush.ViewportUnits = BrushMappingMode.Absolute;
             textureBrush.TileMode = TileMode.None;
             textureBrush.Stretch = Stretch.None;
 
             var drawingGroup = new DrawingGroup();
             var context = drawingGroup.Open();
-            context.DrawRectangle(brush, null, new Rect(-width, 0, width, heigth));
+            context.DrawRectangle(brush, null, new Rect(-width, 0, width, height));
 
             // The speed is 200 pixels per second; a 100-pixel bar gives a 200-pixel sweep of 1 s,
             // plus a 1 s pause, for a 2 s cycle.

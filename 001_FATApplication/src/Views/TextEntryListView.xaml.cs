@@ -191,9 +191,9 @@ Computer Name: HomeComputer";
                 tooltip.IsOpen = false;
             // Pushes the typed text into any bound source before the command runs, so the view
             // model sees the same value as the Item sent in the args.
-            var bingingExpression = InputTextBox.GetBindingExpression(TextBox.TextProperty);
-            if (bingingExpression != null)
-                bingingExpression.UpdateSource();
+            var bindingExpression = InputTextBox.GetBindingExpression(TextBox.TextProperty);
+            if (bindingExpression != null)
+                bindingExpression.UpdateSource();
             var cancelArgs = new CancelItemArgs
                 {
                     Item = InputTextBox.Text,
