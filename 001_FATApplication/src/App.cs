@@ -172,7 +172,7 @@ namespace FAT.Application
         {
             // ExceptionObject need not be an Exception. A null second part adds nothing to the
             // concatenation.
-            LogHelper.Trace(TraceEventType.Error, string.Concat(e.ExceptionObject, (e.ExceptionObject is Exception && ((Exception)e.ExceptionObject).InnerException != null) ? "\n InnerException : " + ((Exception)e.ExceptionObject).InnerException : null));
+            LogHelper.Trace(TraceEventType.Error, string.Concat(e.ExceptionObject, e.ExceptionObject is Exception exception && exception.InnerException != null ? "\n InnerException : " + exception.InnerException : null));
         }
 
         private void AppDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

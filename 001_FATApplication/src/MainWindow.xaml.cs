@@ -73,15 +73,13 @@ namespace FAT.Application
             {
                 case WindowState.Normal:
                     WindowState = WindowState.Maximized;
-                    var restoreButton = FindResource("RestoreWindowButton") as Style;
-                    sender.Style = restoreButton;
+                    sender.Style = FindResource("RestoreWindowButton") as Style;
                     sender.ToolTip = "Restore";
                     break;
 
                 case WindowState.Maximized:
                     WindowState = WindowState.Normal;
-                    var maximizeButton = FindResource("MaximizeButton") as Style;
-                    sender.Style = maximizeButton;
+                    sender.Style = FindResource("MaximizeButton") as Style;
                     sender.ToolTip = "Maximize";
                     break;
             }

@@ -102,7 +102,7 @@ namespace FAT.Application
         /// </summary>
         private void OnChecked(object sender, RadRoutedEventArgs e)
         {
-            var item = (RadTreeViewItem)((RoutedEventArgs) e).OriginalSource;
+            var item = (RadTreeViewItem)e.OriginalSource;
             if (item.CheckState == System.Windows.Automation.ToggleState.On)
             {
                 ViewModel.CheckItemCommand.Execute(item.Item);
@@ -115,7 +115,7 @@ namespace FAT.Application
 
         private void OnUnchecked(object sender, RadRoutedEventArgs e)
         {
-            var item = (RadTreeViewItem) ((RoutedEventArgs) e).OriginalSource;
+            var item = (RadTreeViewItem) e.OriginalSource;
             if (item.CheckState == System.Windows.Automation.ToggleState.On)
             {
                 ViewModel.CheckItemCommand.Execute(item.Item);

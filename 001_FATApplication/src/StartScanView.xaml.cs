@@ -43,15 +43,15 @@ namespace FAT.Application
             {
                 // The old tooltip is closed and its content dropped first, so a shared instance
                 // moved between buttons does not keep the previous button's content.
-                if (e.OldValue != null)
+                if (e.OldValue is ToolTip oldToolTip)
                 {
-                    (e.OldValue as ToolTip).Content = null;
-                    (e.OldValue as ToolTip).IsOpen = false;
+                    oldToolTip.Content = null;
+                    oldToolTip.IsOpen = false;
                 }
 
                 // Only ContentControl targets get a tooltip, because its content is copied from
                 // ContentControl.Content; for other element types only the old value is cleared.
-                if (e.NewValue != null && obj is ContentControl) ApplyToolTip(obj as ContentControl, e.NewValue as ToolTip);
+                if (e.NewValue != null && obj is ContentControl control) ApplyToolTip(control, e.NewValue as ToolTip);
             }
 
             private static void ApplyToolTip(ContentControl targetElement, ToolTip tooltip)

@@ -55,16 +55,14 @@ namespace FAT.Application
                     {
                         WindowState = WindowState.Maximized;
                         // FindResource throws if the style key cannot be found from this window.
-                        var style = FindResource("RestoreWindowButton") as Style;
-                        sender.Style = style;
+                        sender.Style = FindResource("RestoreWindowButton") as Style;
                         sender.ToolTip = "Restore";
                     }
                     break;
                 case WindowState.Maximized:
                     {
                         WindowState = WindowState.Normal;
-                        var style = FindResource("MaximizeButton") as Style;
-                        sender.Style = style;
+                        sender.Style = FindResource("MaximizeButton") as Style;
                         sender.ToolTip = "Maximize";
                     }
                     break;

@@ -92,7 +92,7 @@ namespace Valkyrie.WebApiProvider
             {
                 responseObject = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Intentionally suppressed
             }
@@ -114,12 +114,11 @@ namespace Valkyrie.WebApiProvider
             {
                 try
                 {
-                    StartAndFinalizeScanResponse responseObject = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
-                    lastResponse = responseObject;
+                    lastResponse = CallValkyrie<StartAndFinalizeScanResponse>(EndScanUri, request);
                     // AptNoStartedScanFound also stops the loop, since no scan is left to end.
-                    isWork = (responseObject.ReturnCode == ErrorCodesEnum.Success || responseObject.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound);
+                    isWork = (lastResponse.ReturnCode == ErrorCodesEnum.Success || lastResponse.ReturnCode == ErrorCodesEnum.AptNoStartedScanFound);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     // Intentionally suppressed
                 }

@@ -89,7 +89,7 @@ namespace FAT.Application.Extensions
                     Keyboard.Focus(uiElement);
 
                     // Puts the caret at the end of existing text instead of at the start.
-                    if (uiElement is TextBox) ((TextBox)uiElement).CaretIndex = ((TextBox)uiElement).Text.Length;
+                    if (uiElement is TextBox textBox) textBox.CaretIndex = textBox.Text.Length;
                 }
             }), System.Windows.Threading.DispatcherPriority.Render);
         }

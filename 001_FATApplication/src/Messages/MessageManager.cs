@@ -33,9 +33,7 @@ namespace FAT.Application.Messages
 
             public override bool Equals(object obj)
             {
-                if (!(obj is MessageContract))
-                    return false;
-                return Equals(obj as MessageContract);
+                return obj is MessageContract other && Equals(other);
             }
 
             public override int GetHashCode()
@@ -141,8 +139,8 @@ namespace FAT.Application.Messages
                         var action = new Action(() => typeAndMethod.Item2.Invoke(viewModel, messageParameters));
                         // UI elements get the call on their own dispatcher; every other receiver runs
                         // on the thread pool, in no set order.
-                        if (viewModel is UIElement)
-                            ((UIElement)viewModel).Dispatcher.BeginInvoke(action);
+                        if (viewModel is UIElement element)
+                            element.Dispatcher.BeginInvoke(action);
                         else
                             ThreadPool.QueueUserWorkItem(arg => action());
                     }

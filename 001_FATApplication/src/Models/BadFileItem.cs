@@ -59,8 +59,7 @@ namespace FAT.Application.Models
                 len /= 1024;
             }
 
-            string result = $"{sizes[order]}{len / 1000.0:0.000}";
-            return result;
+            return $"{sizes[order]}{len / 1000.0:0.000}";
         }
         /// <summary>
         /// Integer division drops the fraction, so 1536 shows as "1 KB". GB is the largest unit, so
@@ -76,8 +75,7 @@ namespace FAT.Application.Models
                 len /= 1024;
             }
 
-            string result = $"{len:0.##} {sizes[order]}";
-            return result;
+            return $"{len:0.##} {sizes[order]}";
         }
 
     }

@@ -201,8 +201,7 @@ namespace FAT.Application.Models
                         {
                             // TryAction logs and swallows exceptions, so null here covers both a
                             // thrown and a reported failure.
-                            var pagesArgs = await TryAction(GetWorkgroups());
-                            var groups = pagesArgs;
+                            var groups = await TryAction(GetWorkgroups());
 
                             if (groups == null)
                             {

@@ -16,9 +16,8 @@ namespace FAT.Application.TemplateSelectors
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if (item is IThreatInfoItem)
+            if (item is IThreatInfoItem threatInfoItem)
             {
-                var threatInfoItem = (IThreatInfoItem) item;
                 if (threatInfoItem.IsComputer)
                 {
                     return ComputerTemplate;

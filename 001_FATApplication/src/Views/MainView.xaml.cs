@@ -154,7 +154,7 @@ namespace FAT.Application.Views
         {
             var window = new ReportWindow();
             // The menu item's Tag carries the report title.
-            window.Header = (menuItem).Tag as string;
+            window.Header = menuItem.Tag as string;
             window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
         }

@@ -54,7 +54,6 @@ namespace Valkyrie.WebApiProvider.Helpers
 
         private static string SubmitForm(string url, Stream stream, string fileName, NameValueCollection payload, CancellationToken cancellationToken)
         {
-            string responseString;
             // The boundary comes from the current ticks in hex, so it changes per request.
             string boundary = "----WebKitFormBoundary" + DateTime.Now.Ticks.ToString("x");
             var data = BuildHeaders(payload, fileName, boundary);
@@ -83,10 +82,8 @@ namespace Valkyrie.WebApiProvider.Helpers
             // WebException on error status codes.
             using (StreamReader reader = new StreamReader(webrequest.GetResponse().GetResponseStream()))
             {
-                responseString = reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
-
-            return responseString;
         }
 
         private static string BuildHeaders(NameValueCollection payload, string fileName, string boundary)

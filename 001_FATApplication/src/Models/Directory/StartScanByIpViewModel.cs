@@ -121,9 +121,9 @@ namespace FAT.Application.Models.Directory
             {
                 foreach (var item in items)
                 {
-                    if (item is IpAddressWrapper)
+                    if (item is IpAddressWrapper ipAddress)
                     {
-                        IpAddresses.Remove((IpAddressWrapper) item);
+                        IpAddresses.Remove(ipAddress);
                     }
                 }
             }
