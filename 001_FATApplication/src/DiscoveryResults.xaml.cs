@@ -64,31 +64,31 @@ namespace FAT.Application
 
         private static void OnSelectAllChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            DiscoveryResults vm = obj as DiscoveryResults;
-            var val = e.NewValue as bool?;
+            DiscoveryResults view = obj as DiscoveryResults;
+            var selectAll = e.NewValue as bool?;
             // Null is the mixed state and changes nothing; only true or false start a bulk update.
-            if (val != null)
+            if (selectAll != null)
             {
-                vm._lockSelections = true;
+                view._lockSelections = true;
                 // Clearing first means true rebuilds the selection from scratch and false leaves
                 // the grid empty.
-                vm.treeList.SelectedItems.Clear();
+                view.treeList.SelectedItems.Clear();
 
-                if (val.Value)
+                if (selectAll.Value)
                 {
-                    foreach (var item in vm.ViewModel.DiscoveryResults)
+                    foreach (var item in view.ViewModel.DiscoveryResults)
                     {
                         item.IsSelected = true;
-                        vm.treeList.SelectedItems.Add(item);
+                        view.treeList.SelectedItems.Add(item);
                     }
                 }
                 else
                 {
-                    foreach (var item in vm.ViewModel.DiscoveryResults)
+                    foreach (var item in view.ViewModel.DiscoveryResults)
                         item.IsSelected = false;
                 }
 
-                vm._lockSelections = false;
+                view._lockSelections = false;
             }
         }
 

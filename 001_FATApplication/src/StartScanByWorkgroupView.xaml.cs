@@ -82,15 +82,15 @@ namespace FAT.Application
 
         private void OnItemPrepared(object sender, RadTreeViewItemPreparedEventArgs e)
         {
-            var context = (DirectoryItem) e.PreparedItem.Item;
+            var directoryItem = (DirectoryItem) e.PreparedItem.Item;
             // Nodes are not focusable, computers never load children, and expanding the root here
             // starts its load at once.
             e.PreparedItem.Focusable = false;
-            if (context.Type == DirectoryItemType.Computer)
+            if (directoryItem.Type == DirectoryItemType.Computer)
             {
                 e.PreparedItem.IsLoadOnDemandEnabled = false;
             }
-            else if (context.Type == DirectoryItemType.Root)
+            else if (directoryItem.Type == DirectoryItemType.Root)
             {
                 e.PreparedItem.IsExpanded = true;
             }

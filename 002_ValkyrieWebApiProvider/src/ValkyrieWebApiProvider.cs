@@ -127,8 +127,8 @@ namespace Valkyrie.WebApiProvider
                     // Thrown attempts count toward the limit as well.
                     ++countOfCalls;
                 }
-                var SleepInMilliseconds = 10 * 1000;
-                Thread.Sleep(SleepInMilliseconds);
+                var sleepInMilliseconds = 10 * 1000;
+                Thread.Sleep(sleepInMilliseconds);
             }
             return lastResponse;
         }

@@ -221,15 +221,15 @@ namespace FAT.Application.Views
             var result = window.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                ushort tcp2;
-                ushort.TryParse(_viewModel.TcpPort, out tcp2);
-                ushort udp2;
-                ushort.TryParse(_viewModel.UdpPort, out udp2);
+                ushort newTcp;
+                ushort.TryParse(_viewModel.TcpPort, out newTcp);
+                ushort newUdp;
+                ushort.TryParse(_viewModel.UdpPort, out newUdp);
                 // Notifies only when a value differs from the one captured before the dialog. The
                 // arguments go UDP first, then TCP.
-                if (tcp2 != tcp || udp2 != udp)
+                if (newTcp != tcp || newUdp != udp)
                 {
-                    _viewModel.OnPortChanged(udp2, tcp2);
+                    _viewModel.OnPortChanged(newUdp, newTcp);
                 }
             }
         }
@@ -244,8 +244,8 @@ namespace FAT.Application.Views
         private void AgentClick(object sender, RoutedEventArgs e)
         {
             HelpButton.IsOpen = false;
-            var aboutWindow = new AgentWindow { Owner = Application.Current.MainWindow };
-            aboutWindow.ShowDialog();
+            var agentWindow = new AgentWindow { Owner = Application.Current.MainWindow };
+            agentWindow.ShowDialog();
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)

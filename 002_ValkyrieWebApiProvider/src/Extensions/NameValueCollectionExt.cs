@@ -17,13 +17,13 @@ namespace Valkyrie.WebApiProvider.Extensions
             foreach (var keyValuePair in dictionary)
             {
                 // A null value still adds its key, so the field is sent with an empty value.
-                var stringvalue = string.Empty;
+                var stringValue = string.Empty;
                 if (keyValuePair.Value != null)
                 {
-                    stringvalue = keyValuePair.Value.ToString();
+                    stringValue = keyValuePair.Value.ToString();
                 }
 
-                nameValueCollection.Add(keyValuePair.Key, stringvalue);
+                nameValueCollection.Add(keyValuePair.Key, stringValue);
             }
 
             return nameValueCollection;
