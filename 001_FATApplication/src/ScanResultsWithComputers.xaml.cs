@@ -18,7 +18,7 @@ using CheckBox = System.Windows.Controls.CheckBox;
 namespace FAT.Application
 {
     /// <summary>
-    /// Interaction logic for scanresultswithcomputers.xaml
+    /// Interaction logic for ScanResultsWithComputers.xaml
     /// </summary>
     public partial class ScanResultsWithComputers
     {

@@ -15,7 +15,7 @@ using APTAT.Common;
 namespace FAT.Application
 {
     /// <summary>
-    /// Interaction logic for reportview.xaml
+    /// Interaction logic for ReportView.xaml
     /// </summary>
     public partial class ReportView : BaseView
     {

@@ -5,7 +5,7 @@ using System.Windows.Input;
 namespace FAT.Application
 {
     /// <summary>
-    /// Interaction logic for reportwindow.xaml
+    /// Interaction logic for ReportWindow.xaml
     /// </summary>
     public partial class ReportWindow
     {
